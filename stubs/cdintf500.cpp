@@ -69,7 +69,8 @@ static std::vector<QPDFPageObjectHelper> pages(QPDF& q) { return QPDFPageDocumen
 
 E void* DriverInit(const char* name)
 {
-	return printers.count(str(name)) ? new std::string(name) : (fail("printer not installed"), nullptr);
+	std::string n = str(name);
+	return P(&n) ? new std::string(n) : nullptr;
 }
 E void DriverEnd(void* h) { delete (std::string*)h; }
 E void* PDFDriverInit(const char* name)
@@ -128,9 +129,9 @@ E int SetDefaultConfig(void* h)
 E int SetDefaultPrinter(void* h) { return P(h) ? (prevDef = def, def = *(std::string*)h, 1) : 0; }
 E int RestoreDefaultPrinter(void* h)
 {
-	if (P(h) && def != *(std::string*)h)
-		return fail("printer is not the default");
-	return P(h) ? (def = prevDef, 1) : 0;
+	if (!P(h))
+		return 0;
+	return def != *(std::string*)h ? fail("printer is not the default") : (def = prevDef, 1);
 }
 E int EnablePrinter(void*, const char*, const char*) { return fail("licence refused"); }
 E int SetLicenseKey(const char*, const char*) { return fail("licence refused"); }
@@ -184,8 +185,9 @@ E int DocAppend(void* h, void* s)
 {
 	return run([&] {
 		Doc *d = D(h), *src = D(s);
+		QPDFPageDocumentHelper to(*d->q);
 		for (auto& p : pages(*src->q))
-			QPDFPageDocumentHelper(*d->q).addPage(p, false);
+			to.addPage(p, false);
 		d->sources.push_back(src->q);
 		return 1;
 	});
@@ -250,12 +252,13 @@ E int DocSave(void* h, const char* file)
 static int convert(void* h, const char* file, const char* kind, const std::string& values)
 {
 	return run([&] {
+		Doc* d = D(h);
 		std::ofstream out(str(file));
 		int n = 0;
-		for (auto& p : pages(*D(h)->q))
+		for (auto& p : pages(*d->q))
 		{
 			auto b = p.getMediaBox().getArrayAsRectangle();
-			out << kind << ' ' << ++n << ' ' << b.urx - b.llx << ' ' << b.ury - b.lly << ' ' << values << ' ' << D(h)->level << '\n';
+			out << kind << ' ' << ++n << ' ' << b.urx - b.llx << ' ' << b.ury - b.lly << ' ' << values << ' ' << d->level << '\n';
 		}
 		return out ? 1 : fail("cannot write " + str(file));
 	});
