@@ -222,7 +222,7 @@ namespace CDIntfNet
 		/// </summary>
 		public static int SetPrinterParamStr(System.IntPtr hPrinter, string szParam, string szValue)
 		{
-			return SetPrinterParamStr(hPrinter, System.Text.Encoding.ASCII.GetBytes(szParam), szValue);
+			return SetPrinterParamStr(hPrinter, [.. System.Text.Encoding.ASCII.GetBytes(szParam), 0], szValue);
 		}
 
         /// <summary>
@@ -231,7 +231,7 @@ namespace CDIntfNet
         /// </summary>
         public static int GetPrinterParamStr(System.IntPtr hPrinter, string szParam, [Out] System.Text.StringBuilder szValue, int nLen)
         {
-            return GetPrinterParamStr(hPrinter, System.Text.Encoding.ASCII.GetBytes(szParam), szValue, nLen);
+            return GetPrinterParamStr(hPrinter, [.. System.Text.Encoding.ASCII.GetBytes(szParam), 0], szValue, nLen);
         }
 
 		/// <summary>
@@ -240,7 +240,7 @@ namespace CDIntfNet
 		/// </summary>
 		public static int DocOpen(ref System.IntPtr phDoc, string Filename, string Password)
 		{
-            return DocOpen(ref phDoc, Filename, System.Text.Encoding.ASCII.GetBytes(Password));
+            return DocOpen(ref phDoc, Filename, [.. System.Text.Encoding.ASCII.GetBytes(Password), 0]);
         }
 	}
 
