@@ -220,27 +220,27 @@ namespace CDIntfNet
 		/// The parameter name is ASCII-encoded to a byte array while the value stays a Unicode
 		/// string; non-ASCII characters in the name become '?' under Encoding.ASCII.
 		/// </summary>
-		public static int SetPrinterParamStr(System.IntPtr hPrinter, string szParam, string szValue)
+		public static int SetPrinterParamStr(IntPtr hPrinter, string szParam, string szValue)
 		{
-			return SetPrinterParamStr(hPrinter, [.. System.Text.Encoding.ASCII.GetBytes(szParam), 0], szValue);
+			return SetPrinterParamStr(hPrinter, [.. Encoding.ASCII.GetBytes(szParam), 0], szValue);
 		}
 
         /// <summary>
         /// szValue must have capacity of at least nLen characters, because the native side writes
         /// up to nLen into the builder.
         /// </summary>
-        public static int GetPrinterParamStr(System.IntPtr hPrinter, string szParam, [Out] System.Text.StringBuilder szValue, int nLen)
+        public static int GetPrinterParamStr(IntPtr hPrinter, string szParam, [Out] StringBuilder szValue, int nLen)
         {
-            return GetPrinterParamStr(hPrinter, [.. System.Text.Encoding.ASCII.GetBytes(szParam), 0], szValue, nLen);
+            return GetPrinterParamStr(hPrinter, [.. Encoding.ASCII.GetBytes(szParam), 0], szValue, nLen);
         }
 
 		/// <summary>
 		/// Encoding.ASCII.GetBytes throws ArgumentNullException on a null Password, so pass an
 		/// empty string when there is none; non-ASCII characters become '?'.
 		/// </summary>
-		public static int DocOpen(ref System.IntPtr phDoc, string Filename, string Password)
+		public static int DocOpen(ref IntPtr phDoc, string Filename, string Password)
 		{
-            return DocOpen(ref phDoc, Filename, [.. System.Text.Encoding.ASCII.GetBytes(Password), 0]);
+            return DocOpen(ref phDoc, Filename, [.. Encoding.ASCII.GetBytes(Password), 0]);
         }
 	}
 
